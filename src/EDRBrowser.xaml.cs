@@ -4,7 +4,7 @@ using Infragistics.Windows.OutlookBar;
 using Microsoft.Practices.Composite.Events;
 using Microsoft.Practices.Composite.Presentation.Events;
 using Microsoft.Practices.Composite.Presentation.Commands;
-using Microsoft.Practices.Unity;
+using Unity;
 using BelneLia.Visualisation.CommonShell;
 
 using System;

@@ -1,13 +1,13 @@
 using Belnelia.ExchangerDesign.Infrastructure;
 using Belnelia.ExchangerDesign.Infrastructure.Events;
 using BelneLia.ActivationDashboard.Infrastructure.Contracts;
-using BelneLia.Infrastructure;
-using BelneLia.Infrastructure.Regions;
 using BelneLia.Visualisation.CommonShell;
 using ATVInterfacesVB;
 using Infragistics.Windows;
 using Microsoft.Practices.Composite.Events;
-using Microsoft.Practices.Unity;
+using Unity;
+using Unity.Injection;
+using Unity.Lifetime;
 using System;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
@@ -19,7 +19,6 @@ using System.Windows.Media;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Windows.Data;
-using Infragistics.Windows.Editors;
 using UserControl = System.Windows.Controls.UserControl;
 using Microsoft.Practices.Composite.Presentation.Commands;
 using Resources = BelneLia.ExchangerDesign.UserInterface.Properties.Resources;
@@ -614,7 +613,7 @@ namespace BelneLia.ExchangerDesign.UserInterface
             }
         }
 
-        private string _connectionStatusCaption = Resources.btn_Connected;
+        private string _connectionStatusCaption = Properties.Resources.btn_Connected;
 
         public string ConnectionStatus_Caption
         {
@@ -705,8 +704,8 @@ namespace BelneLia.ExchangerDesign.UserInterface
             // Being tri-state, a null status changes neither caption nor icon.
             if (_connectionStatusIsChecked == true) // connected
             {
-                this.ConnectionStatus_Caption = Resources.btn_Connected;
-                this.ConnectionStatus_ToolTip = string.Format(Resources.tltp_Connected, activeApp);
+                this.ConnectionStatus_Caption = Properties.Resources.btn_Connected;
+                this.ConnectionStatus_ToolTip = string.Format(Properties.Resources.tltp_Connected, activeApp);
 
                 if (contextRibbon != null)
                 {
@@ -756,8 +755,8 @@ namespace BelneLia.ExchangerDesign.UserInterface
             }
             else if (_connectionStatusIsChecked == false)
             {
-                this.ConnectionStatus_Caption = Resources.btn_Disconnected;
-                this.ConnectionStatus_ToolTip = string.Format(Resources.tltp_Disconnected, activeApp);
+                this.ConnectionStatus_Caption = Properties.Resources.btn_Disconnected;
+                this.ConnectionStatus_ToolTip = string.Format(Properties.Resources.tltp_Disconnected, activeApp);
 
                 if (contextRibbon != null)
                 {

@@ -6,7 +6,6 @@ using System.Windows.Input;
 using System.Reflection;
 using Infragistics.Windows.Ribbon;
 using BelneLia.Visualisation.CommonShell;
-using BelneLia.Visualisation.CommonShell.Infrastructure.Wpf;
 using Application = System.Windows.Application;
 
 namespace BelneLia.ExchangerDesign.UserInterface

@@ -1,5 +1,5 @@
 using System;
-using Microsoft.Practices.Unity;
+using Unity;
 using Belnelia.ExchangerDesign.Infrastructure;
 using System.Windows;
 using Microsoft.Practices.Composite.Logging;

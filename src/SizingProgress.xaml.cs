@@ -11,7 +11,7 @@ using ATVInterfacesVB;
 using BelneLia.Visualisation.CommonShell;
 using System.Threading;
 using BelneLia.ActivationDashboard.Infrastructure.Contracts;
-using Microsoft.Practices.Unity;
+using Unity;
 using Microsoft.Practices.Composite.Logging;
 using Belnelia.ExchangerDesign.Infrastructure.Events;
 using Microsoft.Practices.Composite.Events;
@@ -27,7 +27,6 @@ using Infragistics.Windows.OutlookBar;
 using System.Runtime.InteropServices;
 using Microsoft.Win32;
 using System.Windows.Documents;
-using Infragistics.Windows.Editors;
 using Infragistics.Windows.Ribbon;
 using Microsoft.Practices.Composite.Presentation.Events;
 
