@@ -88,6 +88,7 @@ namespace BelneLia.ExchangerDesign.UserInterface
         {
             _appIsRunning = false;
             RaiseCanExecuteChanged();
+            NavigateToErrorsAndWarnings();
         }
 
        

@@ -76,6 +76,9 @@ namespace BelneLia.ExchangerDesign.UserInterface
               EDRFormContentFactory.CreateScreen));
 
             this._screenFactoryCatalog.RegisterScreenFactory(new DelegateScreenFactory(EDRScreenFactoryKeys.EDRBrowserFactoryKey, EDRFormContentFactory.CreateScreen));
+
+            AppDomain.CurrentDomain.AssemblyResolve += ExchangeDesignModule_AssemblyResolve;
+            AppDomain.CurrentDomain.ReflectionOnlyAssemblyResolve += ExchangeDesignModule_ReflectionOnlyAssemblyResolve;
         }
 
         static List<string> triedReflect= new List<string>();
