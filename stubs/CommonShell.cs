@@ -1,6 +1,7 @@
 // Stand-in for the shell that loads the module (BelneLia.Visualisation.CommonShell): a host
 // program, not rebuilt here. Plain types with only the members the module calls.
 using System;
+using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Windows;
@@ -102,6 +103,14 @@ namespace BelneLia.Visualisation.CommonShell
             get { return this; }
         }
 
+        /// <summary>Shows the screen as the active one.</summary>
+        public void ShowScreen(ScreenContentControl screen)
+        {
+            ActiveScreen = screen;
+            Content = screen;
+            Title = screen.Header;
+        }
+
         /// <summary>Closes the screen unless its OnClosing cancels.</summary>
         public void CloseScreen(ScreenContentControl screen)
         {
@@ -118,12 +127,39 @@ namespace BelneLia.Visualisation.CommonShell
             }
             screen.OnClosed(EventArgs.Empty);
         }
+
+        /// <summary>The window closes only once its screen has closed.</summary>
+        protected override void OnClosing(CancelEventArgs e)
+        {
+            if (ActiveScreen != null)
+            {
+                CloseScreen(ActiveScreen);
+                e.Cancel = ActiveScreen != null;
+            }
+            base.OnClosing(e);
+        }
     }
 
     /// <summary>Creates screens for the factory keys registered with it.</summary>
     public interface IScreenFactoryCatalog
     {
         void RegisterScreenFactory(DelegateScreenFactory screenFactory);
+    }
+
+    /// <summary>Keeps the screen factories by key and hands them back.</summary>
+    public class ScreenFactoryCatalog : IScreenFactoryCatalog
+    {
+        private readonly Dictionary<string, DelegateScreenFactory> _factories = new Dictionary<string, DelegateScreenFactory>();
+
+        public void RegisterScreenFactory(DelegateScreenFactory screenFactory)
+        {
+            _factories[screenFactory.Key] = screenFactory;
+        }
+
+        public DelegateScreenFactory GetScreenFactory(string key)
+        {
+            return _factories[key];
+        }
     }
 
     /// <summary>A screen factory that calls a creation delegate.</summary>
