@@ -21,13 +21,6 @@ namespace BelneLia.ExchangerDesign.UserInterface.Tests
             }
         }
 
-        private class Catalog : IScreenFactoryCatalog
-        {
-            public void RegisterScreenFactory(DelegateScreenFactory screenFactory)
-            {
-            }
-        }
-
         // Initialize also registers the screen factories, whose types load WPF, which does not
         // run here; so the resolver is attached to the domain the way Initialize attaches it.
         [Fact]
@@ -42,7 +35,7 @@ namespace BelneLia.ExchangerDesign.UserInterface.Tests
 
             var container = new UnityContainer();
             container.RegisterInstance<IEDRActivationParams>(new ActivationParams { Top = top });
-            var module = new ExchangeDesignModule(container, new Catalog());
+            var module = new ExchangeDesignModule(container, new ScreenFactoryCatalog());
             var handler = (ResolveEventHandler)Delegate.CreateDelegate(typeof(ResolveEventHandler), module,
                 typeof(ExchangeDesignModule).GetMethod("ExchangeDesignModule_AssemblyResolve", BindingFlags.NonPublic | BindingFlags.Instance));
             AppDomain.CurrentDomain.AssemblyResolve += handler;
