@@ -11,16 +11,6 @@ namespace BelneLia.ExchangerDesign.UserInterface.Tests
 {
     public class ExchangeDesignModuleTests
     {
-        private class ActivationParams : IEDRActivationParams
-        {
-            public string Top;
-
-            public string BJacTop()
-            {
-                return Top;
-            }
-        }
-
         // Initialize also registers the screen factories, whose types load WPF, which does not
         // run here; so the resolver is attached to the domain the way Initialize attaches it.
         [Fact]
@@ -34,7 +24,7 @@ namespace BelneLia.ExchangerDesign.UserInterface.Tests
             builder.Save(top + name.Name + ".dll");
 
             var container = new UnityContainer();
-            container.RegisterInstance<IEDRActivationParams>(new ActivationParams { Top = top });
+            container.RegisterInstance<IEDRActivationParams>(new ActivationParams(top));
             var module = new ExchangeDesignModule(container, new ScreenFactoryCatalog());
             var handler = (ResolveEventHandler)Delegate.CreateDelegate(typeof(ResolveEventHandler), module,
                 typeof(ExchangeDesignModule).GetMethod("ExchangeDesignModule_AssemblyResolve", BindingFlags.NonPublic | BindingFlags.Instance));
