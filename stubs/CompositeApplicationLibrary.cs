@@ -167,18 +167,12 @@ namespace Microsoft.Practices.Composite.Logging
 {
     public enum Category
     {
-        Debug,
-        Exception,
-        Info,
-        Warn
+        Exception
     }
 
     public enum Priority
     {
-        None,
-        High,
-        Medium,
-        Low
+        High
     }
 
     public interface ILoggerFacade
