@@ -17,11 +17,13 @@ namespace ExampleHost
         [STAThread]
         public static int Main(string[] args)
         {
-            if (args.Length < 3)
+            string form = args.Length > 4 ? args[4] : "Browser";
+            if (args.Length < 3 || (form != "Browser" && form != "Console" && form != "Progress"))
             {
-                Console.Error.WriteLine("usage: ExampleHost <engine install folder> <engine version> <object key> [object type, Tasc by default]");
+                Console.Error.WriteLine("usage: ExampleHost <engine install folder> <engine version> <object key> [object type, Tasc by default] [Browser (the default), Console or Progress]");
                 return 2;
             }
+            string objectType = args.Length > 3 ? args[3] : "Tasc";
 
             var application = new Application();
             var window = new CommonShellWindow { Width = 1200, Height = 800 };
@@ -36,18 +38,36 @@ namespace ExampleHost
             var catalog = new ScreenFactoryCatalog();
             new ExchangeDesignModule(container, catalog).Initialize();
 
+            if (form == "Console")
+            {
+                // Not disposed while its control is shown: the control's Loaded and Unloaded
+                // handlers use it.
+                var consoleFactory = container.Resolve<IExchangerDesignFactory>();
+                var control = consoleFactory.CreateUserControl("Console", objectType, args[2], true);
+                if (control == null)
+                {
+                    Console.Error.WriteLine("The console could not be created.");
+                    return 1;
+                }
+                window.Content = control;
+                return application.Run(window);
+            }
+
             ScreenSubject subject;
             using (var factory = container.Resolve<IExchangerDesignFactory>())
             {
-                subject = factory.CreateScreenSubject(args[2], "Browser", args.Length > 3 ? args[3] : "Tasc", args[2], args[2], false);
+                subject = factory.CreateScreenSubject(args[2], form, objectType, args[2], args[2], false);
             }
-            var screen = catalog.GetScreenFactory(EDRScreenFactoryKeys.EDRBrowserFactoryKey).CreateScreen(container, subject, null);
+            string factoryKey = form == "Progress" ? EDRScreenFactoryKeys.EDRFormContentFactoryKey : EDRScreenFactoryKeys.EDRBrowserFactoryKey;
+            var screen = catalog.GetScreenFactory(factoryKey).CreateScreen(container, subject, null);
             if (screen == null)
             {
-                Console.Error.WriteLine("The browser screen could not be created.");
+                Console.Error.WriteLine("The " + form + " screen could not be created.");
                 return 1;
             }
             window.ShowScreen(screen);
+            // The host's part for the browser that has become active: it builds its ribbon.
+            (screen as IEDRBrowserActiveChanged)?.BrowserActive();
             return application.Run(window);
         }
     }

@@ -88,9 +88,11 @@ namespace BelneLia.Visualisation.CommonShell
         Window ActiveWindow { get; }
     }
 
-    /// <summary>The shell's window: it shows one screen at a time, the active one.</summary>
+    /// <summary>The shell's window: it shows one screen at a time, the active one, under its ribbons.</summary>
     public class CommonShellWindow : Window, IShellMainWindow, IShellApplication
     {
+        private ItemsControl _ribbons;
+
         public ScreenContentControl ActiveScreen { get; private set; }
 
         public ScreenContentControl ActiveDocumentScreen
@@ -103,11 +105,19 @@ namespace BelneLia.Visualisation.CommonShell
             get { return this; }
         }
 
-        /// <summary>Shows the screen as the active one.</summary>
+        /// <summary>
+        /// Shows the screen as the active one, with a live view of its contextual ribbons docked
+        /// above it: the screen adds and clears its ribbons after it is shown.
+        /// </summary>
         public void ShowScreen(ScreenContentControl screen)
         {
             ActiveScreen = screen;
-            Content = screen;
+            _ribbons = new ItemsControl { ItemsSource = screen.ContextualRibbons };
+            DockPanel.SetDock(_ribbons, Dock.Top);
+            var panel = new DockPanel();
+            panel.Children.Add(_ribbons);
+            panel.Children.Add(screen);
+            Content = panel;
             Title = screen.Header;
         }
 
@@ -123,6 +133,8 @@ namespace BelneLia.Visualisation.CommonShell
             if (ActiveScreen == screen)
             {
                 ActiveScreen = null;
+                _ribbons.ItemsSource = null;
+                ((DockPanel)Content).Children.Clear();
                 Content = null;
             }
             screen.OnClosed(EventArgs.Empty);
