@@ -168,6 +168,13 @@ namespace BelneLia.ExchangerDesign.UserInterface
         public void OnClosed()
         {
             this.UnityContainer.Resolve<IEventAggregator>().GetEvent<SizeCancelEvent>().Unsubscribe(this.OnSizeCancel);
+            // Run handlers are detached while the app is still alive, so the app no longer holds
+            // this closed control.
+            if (_app != null && !_app.IsDestroyed)
+            {
+                _app.RunStarted -= _app_RunStarted;
+                _app.RunFinished -= _app_RunFinished;
+            }
             if (this._currentContent != null)
                 this._contentGrid.Children.Remove(this._currentContent);
 

@@ -779,9 +779,8 @@ namespace BelneLia.ExchangerDesign.UserInterface
                             IATVScalar modeScalar = this._atvApp.Scalars[modeKey];
                             if (modeScalar != null)
                             {
-                                // IsConnectedToSimulators is also set true in the disconnected
-                                // branch; only the mode scalar is unlocked here.
-                                this._atvApp.IsConnectedToSimulators = true;
+                                // The app is flagged disconnected and the mode scalar is unlocked.
+                                this._atvApp.IsConnectedToSimulators = false;
                                 modeScalar.Enabled = true;
                                 this._atvApp.AsyncCheckData(false);
                             }
@@ -796,11 +795,13 @@ namespace BelneLia.ExchangerDesign.UserInterface
 
 		private ImageSource GetImageSource(System.Drawing.Icon icon)
 		{
-			// Builds a WPF bitmap from the resource icon's handle, using the icon's own size.
-			return System.Windows.Interop.Imaging.CreateBitmapSourceFromHIcon(
-				icon.Handle,
-				Int32Rect.Empty,
-				System.Windows.Media.Imaging.BitmapSizeOptions.FromEmptyOptions());
+			// Builds a WPF bitmap from the resource icon's handle, using the icon's own size. The
+			// bitmap holds a copy, so the icon, fresh from the resources on each call, is disposed.
+			using (icon)
+				return System.Windows.Interop.Imaging.CreateBitmapSourceFromHIcon(
+					icon.Handle,
+					Int32Rect.Empty,
+					System.Windows.Media.Imaging.BitmapSizeOptions.FromEmptyOptions());
 		}
 
 		public ICommand ConnectionStatusCommand
@@ -851,10 +852,11 @@ namespace BelneLia.ExchangerDesign.UserInterface
         private ReconnectDialogueResponse ShouldUpdateGeomFromDesign(bool? shouldUpdate,bool showDialog)
         {
             // OnEDRBackOnline is invoked by name, and its int result is cast to this enum. The
-            // member values 0, 1 and 2 must match what it returns.
+            // member values 0, 1 and 2 must match what it returns. A screen with no app has
+            // nothing to bring back online.
             if (shouldUpdate != null)
             {
-                if (shouldUpdate == true)
+                if (shouldUpdate == true && _atvApp != null)
                 {
                     object[] parameters = new object[] { _atvApp.Name, showDialog };
                     return (ReconnectDialogueResponse)_factory.EDRDocument.GetType().InvokeMember("OnEDRBackOnline",
@@ -916,7 +918,7 @@ namespace BelneLia.ExchangerDesign.UserInterface
             {
                 SizingProgress progress = Content as SizingProgress;
                 //in case of cancel of calculation
-                if (progress != null && progress.IsRunning)
+                if (progress != null && progress.App != null && progress.IsRunning)
                 {
                     progress.App.Engine.Stop(0);
                 }

@@ -25,13 +25,20 @@ namespace BelneLia.ExchangerDesign.UserInterface
             try
             {
                 // The static container and the resolve hook are set only for the duration of the
-                // Resolve. They let the engine's assemblies load from the install folder. If
-                // Resolve throws, both stay set, because the removal is not in a finally block.
+                // Resolve, even when it throws. They let the engine's assemblies load from the
+                // install folder.
                 _container = container;
                 AppDomain.CurrentDomain.AssemblyResolve += edr_AssemblyResolve;
-                var result = container.Resolve<EDRBrowserScreen>();
-                AppDomain.CurrentDomain.AssemblyResolve -= edr_AssemblyResolve;
-                _container = null;
+                EDRBrowserScreen result;
+                try
+                {
+                    result = container.Resolve<EDRBrowserScreen>();
+                }
+                finally
+                {
+                    AppDomain.CurrentDomain.AssemblyResolve -= edr_AssemblyResolve;
+                    _container = null;
+                }
                 result.InitializeScreen(container, screenSubject, screenState);
                 // When restoring from a saved layout, a screen whose engine app could not be
                 // obtained is dropped by returning null.

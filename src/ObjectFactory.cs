@@ -98,9 +98,11 @@ namespace BelneLia.ExchangerDesign.UserInterface
             {
                 edrFormControl = DoCreateUserControl(controlKey, objectType, objectKey, runOnStartup);
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-                //Log for this event is done in DoCreateUserControl
+                //Log for a failed factory creation is done in DoCreateUserControl; later failures are logged here.
+                if (_factory != null)
+                    _container.Resolve<ILoggerFacade>().Log(ex.Message, Category.Exception, Priority.High);
             }
             domain.AssemblyResolve -= edr_AssemblyResolve;
             return edrFormControl;
@@ -268,9 +270,11 @@ namespace BelneLia.ExchangerDesign.UserInterface
             {
                 edrFormControl = DoCreateEDRFormControl(edrSuppliedScreenSubject, objectType, objectKey);
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-                //Log for this event is done in DoCreateEDRFormControl
+                //Log for a failed factory creation is done in DoCreateEDRFormControl; later failures are logged here.
+                if (_factory != null)
+                    _container.Resolve<ILoggerFacade>().Log(ex.Message, Category.Exception, Priority.High);
             }
             domain.AssemblyResolve -= edr_AssemblyResolve;
             return edrFormControl;

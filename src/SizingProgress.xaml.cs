@@ -83,7 +83,8 @@ namespace BelneLia.ExchangerDesign.UserInterface
             // down the worker.
             lock (this)
             {
-                if (_isRunning.GetValueOrDefault(true)) //Cancel the run if it is still happening
+                // Without an application object Loaded started no run, so there is nothing to cancel.
+                if (App != null && _isRunning.GetValueOrDefault(true)) //Cancel the run if it is still happening
                 {
                     //This event ensures that Equipment Search panel is closed.
                     UnityContainer.Resolve<IEventAggregator>().GetEvent<SizeCancelEvent>().Publish(new SizeCancelEventArgs());
@@ -94,9 +95,10 @@ namespace BelneLia.ExchangerDesign.UserInterface
                     _isRunning = false;
                     worker.DoWork -= worker_DoWork;
                     worker.CancelAsync();
-                    // The worker's ThreadAbortException handler resets the abort and sets
-                    // workerThread to null, which ends the spin below.
-                    this.workerThread.Abort();
+                    // The worker's ThreadAbortException handler resets the abort, and its finally
+                    // block sets workerThread to null, which ends the spin below. No thread is
+                    // recorded before the worker starts or once it has returned.
+                    this.workerThread?.Abort();
 
                     // Wait until the worker thread has really aborted.  We wait on
                     // this until workerThread gets set to NULL by the worker.
@@ -185,9 +187,12 @@ namespace BelneLia.ExchangerDesign.UserInterface
                 Thread.ResetAbort();
                 dwe.Cancel = true;
             }
-            // Reached after normal return or abort, and releases the wait loop in
-            // SizingProgress_Unloaded.
-            workerThread = null;
+            finally
+            {
+                // Reached after normal return, abort or any other failure, and releases the
+                // wait loop in SizingProgress_Unloaded.
+                workerThread = null;
+            }
         }
 
 		private void App_NewRunMessage(string newMessage)
@@ -276,6 +281,9 @@ namespace BelneLia.ExchangerDesign.UserInterface
             //This comes from a background thread so have to marshall the call to UI.
             Dispatcher.BeginInvoke(new Action(delegate()
             {
+                // An unload that ran before this delegate has already released the application.
+                if (App == null)
+                    return;
 
                 // We should only do this here if the solver completes successfully. If the solver is left and the user has "SetUp()" to stop the solver we get here
                 // first. If we do the Update the _App will get changed and the user will have to go through the process of choosing setup for a second time.
