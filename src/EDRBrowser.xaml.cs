@@ -185,10 +185,10 @@ namespace BelneLia.ExchangerDesign.UserInterface
                 this._navigation.Groups.Clear();
                 // This assumes any navigation view set here is a TreeNavigatorView. Any other
                 // element would cause a null dereference.
-                TreeNavigatorViewModel x = (this._navview as TreeNavigatorView).ViewModel;
-                if (x != null)
+                TreeNavigatorViewModel viewModel = (this._navview as TreeNavigatorView).ViewModel;
+                if (viewModel != null)
                 {
-                    Type type = x.GetType();
+                    Type type = viewModel.GetType();
                     try
                     {
                         // The private cleanup method is optional. If it is absent, nothing
@@ -196,7 +196,7 @@ namespace BelneLia.ExchangerDesign.UserInterface
                         // still completes.
                         MethodInfo method = type.GetMethod("UnSubscribeEvents", BindingFlags.NonPublic | BindingFlags.Instance);
                         if (method != null)
-                            method.Invoke(x, null);
+                            method.Invoke(viewModel, null);
                     }
                     catch (System.Exception)
                     {

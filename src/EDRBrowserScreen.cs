@@ -155,10 +155,10 @@ namespace BelneLia.ExchangerDesign.UserInterface
 					// The navigation view type is loaded from the XEQ folder under the install
 					// root and resolved from the form container each time, giving each browser a
 					// fresh tree instead of the cached one.
-					Type t = System.Reflection.Assembly
+					Type navigationViewType = System.Reflection.Assembly
 								.LoadFrom(container.Resolve<IEDRActivationParams>().BJacTop() + @"\XEQ\" + navigationModuleName + ".dll")
 								.GetType("BelneLia.EDR.Modules.Navigation.EDRNavigationView");
-					object navigation = _formContainer.Resolve(t);
+					object navigation = _formContainer.Resolve(navigationViewType);
 					_browser.SetBrowserTree(navigation as FrameworkElement);
 
 
@@ -181,10 +181,10 @@ namespace BelneLia.ExchangerDesign.UserInterface
 					});
 
 					//Resize ArraysMultiStreamApps if needed
-					MethodInfo mt = _factory.EDRDocument.GetType().GetMethod("ResizeArraysMultiStreamApps", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
-					if (mt != null)
+					MethodInfo method = _factory.EDRDocument.GetType().GetMethod("ResizeArraysMultiStreamApps", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+					if (method != null)
 					{
-						mt.Invoke(_factory.EDRDocument, new object[] {_atvApp});
+						method.Invoke(_factory.EDRDocument, new object[] {_atvApp});
 					}
 					// Controls are refreshed only when the app has both arrays and scalars.
 					if (_atvApp != null && _atvApp.Arrays.Count > 0 && _atvApp.Scalars.Count > 0)
@@ -203,12 +203,12 @@ namespace BelneLia.ExchangerDesign.UserInterface
 		{
 			try
 			{                
-				MethodInfo mt = _factory.EDRDocument.GetType().GetMethod("bw_RunCompleted", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
-				if (mt != null)
+				MethodInfo method = _factory.EDRDocument.GetType().GetMethod("bw_RunCompleted", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+				if (method != null)
 				{
 					// bw_RunCompleted is called with null sender and arguments, so it must not
 					// rely on them.
-					mt.Invoke(_factory.EDRDocument, new object[] { null, null });
+					method.Invoke(_factory.EDRDocument, new object[] { null, null });
 				}
 			}
 			catch (Exception)
@@ -416,13 +416,13 @@ namespace BelneLia.ExchangerDesign.UserInterface
                     {
                         if (_factory.EDRDocument != null)
 					{
-						MethodInfo mt = _factory.EDRDocument.GetType().GetMethod("ChangeUnitSets", System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance);
-						if (mt != null)
+						MethodInfo method = _factory.EDRDocument.GetType().GetMethod("ChangeUnitSets", System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance);
+						if (method != null)
 						{
 							// The combo index is 0-based but ChangeUnitSets takes the 1-based set
 							// number, so picking "Metric" (index 2) passes 3. This must stay the
 							// inverse of the mapping in UnitsValue.
-							mt.Invoke(_factory.EDRDocument, new object[] { uomSetIndex + 1 });
+							method.Invoke(_factory.EDRDocument, new object[] { uomSetIndex + 1 });
 
 						}
 					}
@@ -565,8 +565,8 @@ namespace BelneLia.ExchangerDesign.UserInterface
             {
                 // With no content, the units read as empty and UnitsEnabled is false.
                 if (this._browser.CurrentContent == null) return "";
-                UserControl grp = this._browser.CurrentContent as UserControl;
-                object context = grp.DataContext;
+                UserControl content = this._browser.CurrentContent as UserControl;
+                object context = content.DataContext;
                 if (context != null)
                 {
                     Type contextType = context.GetType();

@@ -87,9 +87,9 @@ namespace BelneLia.ExchangerDesign.UserInterface
         {
             // The activation parameters are resolved on every resolve request; an empty BJacTop
             // folder means there is nowhere to probe, so the runtime's own failure stands.
-            IEDRActivationParams actvationData = this._unityContainer.Resolve<IEDRActivationParams>();
+            IEDRActivationParams activationData = this._unityContainer.Resolve<IEDRActivationParams>();
 
-            if (string.IsNullOrEmpty(actvationData.BJacTop()))
+            if (string.IsNullOrEmpty(activationData.BJacTop()))
             {
                 return null;
             }
@@ -112,7 +112,7 @@ namespace BelneLia.ExchangerDesign.UserInterface
 
             if (!string.IsNullOrEmpty(assemblyName))
             {
-                string path = Path.Combine(actvationData.BJacTop(), assemblyName + ".dll");
+                string path = Path.Combine(activationData.BJacTop(), assemblyName + ".dll");
                 if (File.Exists(path))
                 {
                     try
@@ -134,9 +134,9 @@ namespace BelneLia.ExchangerDesign.UserInterface
         private static List<string> tried = new List<string>();
         Assembly ExchangeDesignModule_AssemblyResolve(object sender, ResolveEventArgs args)
         {
-            IEDRActivationParams actvationData = this._unityContainer.Resolve<IEDRActivationParams>();
+            IEDRActivationParams activationData = this._unityContainer.Resolve<IEDRActivationParams>();
 
-            if (string.IsNullOrEmpty(actvationData.BJacTop()))
+            if (string.IsNullOrEmpty(activationData.BJacTop()))
             {
                 return null;
             }
@@ -159,7 +159,7 @@ namespace BelneLia.ExchangerDesign.UserInterface
 
             if (!string.IsNullOrEmpty(assemblyName))
             {
-                string path = Path.Combine(actvationData.BJacTop(), assemblyName + ".dll");
+                string path = Path.Combine(activationData.BJacTop(), assemblyName + ".dll");
                 if (File.Exists(path))
                 {
                     try

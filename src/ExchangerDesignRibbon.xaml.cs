@@ -27,7 +27,7 @@ namespace BelneLia.ExchangerDesign.UserInterface
             // Every Subscribe line has a matching Unsubscribe line; both lists must change
             // together, or a handler stays attached or a removal does nothing.
             RunModeButtonGroup.PreviewMouseDown += RunModeButtonGroup_PreviewMouseDown;
-            UnitsGroup.PreviewMouseDown += UnitsGoup_PreviewMouseDown;
+            UnitsGroup.PreviewMouseDown += UnitsGroup_PreviewMouseDown;
             NextToolGroup.PreviewMouseDown += NextToolGroup_PreviewMouseDown;
             ConnectionStatusGroup.PreviewMouseDown += ConnectionStatusGroup_PreviewMouseDown;
             ResultsButtonGroup.PreviewMouseDown += ResultsButtonGroup_PreviewMouseDown;
@@ -47,7 +47,7 @@ namespace BelneLia.ExchangerDesign.UserInterface
         public void UnsubscribePreviewEvents()
         {
             RunModeButtonGroup.PreviewMouseDown -= RunModeButtonGroup_PreviewMouseDown;
-            UnitsGroup.PreviewMouseDown -= UnitsGoup_PreviewMouseDown;
+            UnitsGroup.PreviewMouseDown -= UnitsGroup_PreviewMouseDown;
             NextToolGroup.PreviewMouseDown -= NextToolGroup_PreviewMouseDown;
             ConnectionStatusGroup.PreviewMouseDown -= ConnectionStatusGroup_PreviewMouseDown;
             ResultsButtonGroup.PreviewMouseDown -= ResultsButtonGroup_PreviewMouseDown;
@@ -97,7 +97,7 @@ namespace BelneLia.ExchangerDesign.UserInterface
         {
             HandlePreviewMouseDownEvent(sender, e);
         }
-        private void UnitsGoup_PreviewMouseDown(object sender, MouseButtonEventArgs e)
+        private void UnitsGroup_PreviewMouseDown(object sender, MouseButtonEventArgs e)
         {
             HandlePreviewMouseDownEvent(sender, e);
         }

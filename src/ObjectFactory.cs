@@ -151,9 +151,9 @@ namespace BelneLia.ExchangerDesign.UserInterface
                     // The ProgID is "IntegratedEDR" followed by the version string, so the
                     // registered COM class must match the engine version the provider reports.
                     var factoryType = Type.GetTypeFromProgID("IntegratedEDR" + vId);
-                    var ff = (IEDRFormFactory)Activator.CreateInstance(factoryType);
-                    ff.Container = _container;
-                    _factory = ff;
+                    var formFactory = (IEDRFormFactory)Activator.CreateInstance(factoryType);
+                    formFactory.Container = _container;
+                    _factory = formFactory;
 
                 }
                 catch (Exception ex)
@@ -184,25 +184,25 @@ namespace BelneLia.ExchangerDesign.UserInterface
                     ObjectType = objectType,
                 };
 
-                FrameworkElement control2=EDRFormContentFactory.CreateScreen(_container, consoleSubject, null); ;
-                if (runOnStartup && control2!=null)
+                FrameworkElement consoleControl = EDRFormContentFactory.CreateScreen(_container, consoleSubject, null); ;
+                if (runOnStartup && consoleControl != null)
                 {
                     // Run is deferred until the control has loaded so that it starts only once the
                     // screen is in the visual tree.
-                    control2.Loaded += new RoutedEventHandler(consoleCtrl_RunOnStartup);
+                    consoleControl.Loaded += new RoutedEventHandler(consoleCtrl_RunOnStartup);
                 }
-                if (control2 != null)
-                    control2.Unloaded += consoleScreen_Unloaded;
-                return control2;
+                if (consoleControl != null)
+                    consoleControl.Unloaded += consoleScreen_Unloaded;
+                return consoleControl;
             }
             else if (controlKey == "Progress")
             {
-                var pp = _container.Resolve<SizingProgress>();
-                pp.App = ((IEDRFormFactory)_factory).EDRApp;
-                pp.EDRDocument =((IEDRFormFactory)_factory).EDRDocument; ;
+                var progressControl = _container.Resolve<SizingProgress>();
+                progressControl.App = ((IEDRFormFactory)_factory).EDRApp;
+                progressControl.EDRDocument =((IEDRFormFactory)_factory).EDRDocument; ;
                 // When the progress panel unloads, the factory is disposed with false.
-                pp.Unloaded += progressControl_Unloaded;
-                return pp;
+                progressControl.Unloaded += progressControl_Unloaded;
+                return progressControl;
             }
             else
             {
@@ -301,9 +301,9 @@ namespace BelneLia.ExchangerDesign.UserInterface
                     var exchProv = _container.Resolve<IExchangerDesignProvider>();
                     var vId = exchProv.CompatibleExchangerVersionString;
                     var factoryType = Type.GetTypeFromProgID("IntegratedEDR" + vId);
-                    var ff=(IEDRFormFactory)Activator.CreateInstance(factoryType);
-                    ff.Container = _container;
-                    _factory = ff;
+                    var formFactory = (IEDRFormFactory)Activator.CreateInstance(factoryType);
+                    formFactory.Container = _container;
+                    _factory = formFactory;
 
                 }
                 catch (Exception ex)

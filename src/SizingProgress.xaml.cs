@@ -207,9 +207,9 @@ namespace BelneLia.ExchangerDesign.UserInterface
                 int valcount = 0;
                 foreach (string v in vals)
                 {
-                    double vv;
+                    double number;
                     // Invariant culture keeps tokens such as "1.5" numeric under any UI locale.
-                    if (v.Trim() != "" && double.TryParse(v, NumberStyles.Any, CultureInfo.InvariantCulture, out vv))
+                    if (v.Trim() != "" && double.TryParse(v, NumberStyles.Any, CultureInfo.InvariantCulture, out number))
                         valcount++;
                     else
                     {
@@ -221,14 +221,14 @@ namespace BelneLia.ExchangerDesign.UserInterface
                 }
                 if (valcount > 10)
                     designs++;
-                string typ;
+                string status;
 
                 if (near == 0 && ok == 0)
-                    typ = String.Format(Properties.Resources.NoGoodDesigns, designs);
+                    status = String.Format(Properties.Resources.NoGoodDesigns, designs);
                 else
-                    typ = String.Format(Properties.Resources.HasGoodDesigns, designs, near, ok);
+                    status = String.Format(Properties.Resources.HasGoodDesigns, designs, near, ok);
 
-                statusText.Text = typ;
+                statusText.Text = status;
 
                 // Compared in lower case; either phrase stops the bar at full, and "successfully
                 // completed" wins over the near/OK summary.
@@ -255,8 +255,8 @@ namespace BelneLia.ExchangerDesign.UserInterface
             string asmName = "BelneLia.EDR.Modules.Common";
             var env = UnityContainer.Resolve<IEDRActivationParams>();
             var bjTop = env.BJacTop();
-            var edrAssembly1 = Assembly.LoadFrom(bjTop + "\\XEQ\\" + asmName + ".dll");
-            var helperType = edrAssembly1.GetType("BelneLia.EDR.Modules.Common.ConsoleHelper");
+            var commonAssembly = Assembly.LoadFrom(bjTop + "\\XEQ\\" + asmName + ".dll");
+            var helperType = commonAssembly.GetType("BelneLia.EDR.Modules.Common.ConsoleHelper");
 
             var obj = helperType.InvokeMember("UpdatePrevious", BindingFlags.InvokeMethod | BindingFlags.Static | BindingFlags.Public, null, null, new object[] { pApp });
         }
@@ -338,8 +338,8 @@ namespace BelneLia.ExchangerDesign.UserInterface
                     // application back through the ATV service.
                     if (!_isInteractiveSizing && (App.ResultStatus == 1))
                     {
-                        object asa = App;
-                        ((IATVService)App.ATVService).UpdateApp(ref asa);
+                        object app = App;
+                        ((IATVService)App.ATVService).UpdateApp(ref app);
                     }
 
                     if (EDRDocument != null)

@@ -67,12 +67,12 @@ namespace BelneLia.ExchangerDesign.UserInterface
                 var p = _container.Resolve<IEDRActivationParams>();
                 // The install path from BJacTop is joined by plain concatenation, so it must
                 // already end with a separator.
-                string exe = p.BJacTop() + "XEQ\\" + name + ".dll";
-                if (System.IO.File.Exists(exe))
+                string path = p.BJacTop() + "XEQ\\" + name + ".dll";
+                if (System.IO.File.Exists(path))
                 {
                     try
                     {
-                        return System.Reflection.Assembly.LoadFrom(exe);
+                        return System.Reflection.Assembly.LoadFrom(path);
                     }
                     catch (System.IO.FileNotFoundException)
                     {
