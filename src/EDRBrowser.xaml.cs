@@ -267,7 +267,7 @@ namespace BelneLia.ExchangerDesign.UserInterface
                 if (_cancelCommand == null)
                     _cancelCommand = new DelegateCommand<object>(ExecuteCancelCommand, CanExecuteCancelCommand);
 
-                return _cancelCommand as ICommand;
+                return _cancelCommand;
             }
         }
 
@@ -300,7 +300,7 @@ namespace BelneLia.ExchangerDesign.UserInterface
                 if (_sizeCommand == null)
                     _sizeCommand = new DelegateCommand<object>(ExecuteSizeCommand, CanExecuteSizeCommand);
 
-                return _sizeCommand as ICommand;
+                return _sizeCommand;
             }
         }
 
@@ -330,7 +330,7 @@ namespace BelneLia.ExchangerDesign.UserInterface
                 if (_acceptDesignCommand == null)
                     _acceptDesignCommand = new DelegateCommand<object>(ExecuteAcceptDesignCommand, CanExecuteAcceptDesignCommand);
 
-                return _acceptDesignCommand as ICommand;
+                return _acceptDesignCommand;
             }
         }
 
@@ -379,7 +379,7 @@ namespace BelneLia.ExchangerDesign.UserInterface
                 if (_saveCommand == null)
                     _saveCommand = new DelegateCommand<object>(ExecuteSaveCommand, CanExecuteSaveCommand);
 
-                return _saveCommand as ICommand;
+                return _saveCommand;
             }
         }
 

@@ -6,7 +6,6 @@ using ATVInterfacesVB;
 using Infragistics.Windows;
 using Microsoft.Practices.Composite.Events;
 using Unity;
-using Unity.Injection;
 using Unity.Lifetime;
 using System;
 using System.Collections.ObjectModel;
@@ -36,11 +35,11 @@ namespace BelneLia.ExchangerDesign.UserInterface
 		EDRFormScreenSubject _browserFormSubject;
 		IExchangerDesignFactory _factory;				
 		IATVApp _atvApp;		
-		Microsoft.Practices.Composite.Events.SubscriptionToken deletedToken;
-		Microsoft.Practices.Composite.Events.SubscriptionToken renamedToken;
-		Microsoft.Practices.Composite.Events.SubscriptionToken showChildScreenToken;
-		Microsoft.Practices.Composite.Events.SubscriptionToken HysysCloseCaseEventToken;
-		Microsoft.Practices.Composite.Events.SubscriptionToken EngineUpdateToken;
+		SubscriptionToken deletedToken;
+		SubscriptionToken renamedToken;
+		SubscriptionToken showChildScreenToken;
+		SubscriptionToken HysysCloseCaseEventToken;
+		SubscriptionToken EngineUpdateToken;
 
 		bool isDeleted = false;
 		bool _isHysysClosing = false;
@@ -228,9 +227,9 @@ namespace BelneLia.ExchangerDesign.UserInterface
 		{
 			// Only "Browser" screens backed by ObjectFactory refresh the app and document on
 			// activation. The ribbon is rebuilt only if deactivation removed it.
-			if (_factory is ObjectFactory && _browserFormSubject.FormKey == "Browser")
+			if (_factory is ObjectFactory objectFactory && _browserFormSubject.FormKey == "Browser")
 			{
-				(_factory as ObjectFactory).RefreshAppAndEDRDocument(_browserFormSubject.ObjectType, _browserFormSubject.ObjectKey);
+				objectFactory.RefreshAppAndEDRDocument(_browserFormSubject.ObjectType, _browserFormSubject.ObjectKey);
 
 				// active browser's ribbon
 				if (contextRibbon == null)
@@ -479,8 +478,8 @@ namespace BelneLia.ExchangerDesign.UserInterface
 			// The form container gets its own singleton aggregator, so ShowScreenEvent published
 			// by forms reaches this screen first. Unhandled keys are re-published on the shell
 			// aggregator in OnShowChildScreen.
-			var eventAggregator = UnityContainerExtensions.RegisterType<IEventAggregator, RoutingEventAggregator>(
-				this._formContainer, new ContainerControlledLifetimeManager(), new InjectionMember[] { }).Resolve<IEventAggregator>();
+			var eventAggregator = this._formContainer.RegisterType<IEventAggregator, RoutingEventAggregator>(
+				new ContainerControlledLifetimeManager()).Resolve<IEventAggregator>();
 			showChildScreenToken = eventAggregator.GetEvent<ShowScreenEvent>().Subscribe((args) => OnShowChildScreen(args));
 		}
 
@@ -711,11 +710,11 @@ namespace BelneLia.ExchangerDesign.UserInterface
                 {
                     if (activeApp == "Aspen Plus")
                     {
-						contextRibbon.ConnectionStatusButton.LargeImage = GetImageSource(BelneLia.ExchangerDesign.UserInterface.Properties.Resources.ConnectedStatus_APLUS_32);
+						contextRibbon.ConnectionStatusButton.LargeImage = GetImageSource(Properties.Resources.ConnectedStatus_APLUS_32);
                     }
                     else if (activeApp == "Hysys")
                     {
-						contextRibbon.ConnectionStatusButton.LargeImage = GetImageSource(BelneLia.ExchangerDesign.UserInterface.Properties.Resources.ConnectedStatus_HYSYS_32);
+						contextRibbon.ConnectionStatusButton.LargeImage = GetImageSource(Properties.Resources.ConnectedStatus_HYSYS_32);
                     }
                 }
 
@@ -762,11 +761,11 @@ namespace BelneLia.ExchangerDesign.UserInterface
                 {
                     if (activeApp == "Aspen Plus")
                     {
-						contextRibbon.ConnectionStatusButton.LargeImage = GetImageSource(BelneLia.ExchangerDesign.UserInterface.Properties.Resources.OfflineStatus_APLUS_32);
+						contextRibbon.ConnectionStatusButton.LargeImage = GetImageSource(Properties.Resources.OfflineStatus_APLUS_32);
                     }
                     else if (activeApp == "Hysys")
                     {
-						contextRibbon.ConnectionStatusButton.LargeImage = GetImageSource(BelneLia.ExchangerDesign.UserInterface.Properties.Resources.OfflineStatus_HYSYS_32);
+						contextRibbon.ConnectionStatusButton.LargeImage = GetImageSource(Properties.Resources.OfflineStatus_HYSYS_32);
                     }
                 }
                 // update mode data

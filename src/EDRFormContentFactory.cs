@@ -16,10 +16,10 @@ namespace BelneLia.ExchangerDesign.UserInterface
             var active = shell.ActiveDocumentScreen;
             // While an EDR browser is the active document, any subject other than an EDR form is
             // shown inside it instead of opening a new screen.
-            if ((active is EDRBrowserScreen) && !(screenSubject is EDRFormScreenSubject))
+            if (active is EDRBrowserScreen activeBrowser && !(screenSubject is EDRFormScreenSubject))
             {
-                (active as EDRBrowserScreen).SetBrowserContent(screenSubject, screenState);
-                return (active as EDRBrowserScreen);
+                activeBrowser.SetBrowserContent(screenSubject, screenState);
+                return activeBrowser;
             }
             
             try

@@ -42,10 +42,8 @@ namespace BelneLia.ExchangerDesign.UserInterface
         {
             // Screens of this type match only on ObjectKey and FormKey together, so one object can
             // have several forms open and one form key can be reused across objects.
-            if (screenSubject is EDRFormScreenSubject)
+            if (screenSubject is EDRFormScreenSubject other)
             {
-                var other = screenSubject as EDRFormScreenSubject;
-                
 				return other.ObjectKey == ObjectKey && other.FormKey == FormKey;
             }
             // Any other subject type falls back to the base rule, so this match never claims a

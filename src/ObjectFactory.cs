@@ -22,7 +22,7 @@ namespace BelneLia.ExchangerDesign.UserInterface
     class ObjectFactory : IExchangerDesignFactory, IDisposable
     {
         private IUnityContainer _container;
-        private object _factory;
+        private IEDRFormFactory _factory;
         private object _EDRDocument;
         private string _controlKey = string.Empty;
 
@@ -47,9 +47,9 @@ namespace BelneLia.ExchangerDesign.UserInterface
                     // A "Progress" control passes false to the factory's Dispose, matching
                     // progressControl_Unloaded; every other control key passes true.
                     if (!string.IsNullOrEmpty(_controlKey) && _controlKey == "Progress")
-                        ((IEDRFormFactory)_factory).Dispose(false);
+                        _factory.Dispose(false);
                     else
-                        ((IEDRFormFactory)_factory).Dispose(true);
+                        _factory.Dispose(true);
                     _factory = null;
                 }
                 _EDRDocument = null;
@@ -168,8 +168,8 @@ namespace BelneLia.ExchangerDesign.UserInterface
             
 
             var app = _container.Resolve<IExchangerDesignProvider>().GetATVInterface(objectType, objectKey);
-            ((IEDRFormFactory)_factory).EDRApp = PtrToApp(app);
-            _EDRDocument = ((IEDRFormFactory)_factory).EDRDocument;
+            _factory.EDRApp = PtrToApp(app);
+            _EDRDocument = _factory.EDRDocument;
 
             if (controlKey == "Console")
             {
@@ -184,7 +184,7 @@ namespace BelneLia.ExchangerDesign.UserInterface
                     ObjectType = objectType,
                 };
 
-                FrameworkElement consoleControl = EDRFormContentFactory.CreateScreen(_container, consoleSubject, null); ;
+                FrameworkElement consoleControl = EDRFormContentFactory.CreateScreen(_container, consoleSubject, null);
                 if (runOnStartup && consoleControl != null)
                 {
                     // Run is deferred until the control has loaded so that it starts only once the
@@ -198,15 +198,15 @@ namespace BelneLia.ExchangerDesign.UserInterface
             else if (controlKey == "Progress")
             {
                 var progressControl = _container.Resolve<SizingProgress>();
-                progressControl.App = ((IEDRFormFactory)_factory).EDRApp;
-                progressControl.EDRDocument =((IEDRFormFactory)_factory).EDRDocument; ;
+                progressControl.App = _factory.EDRApp;
+                progressControl.EDRDocument = _factory.EDRDocument;
                 // When the progress panel unloads, the factory is disposed with false.
                 progressControl.Unloaded += progressControl_Unloaded;
                 return progressControl;
             }
             else
             {
-                var control = ((IEDRFormFactory)_factory).GetForm(controlKey);
+                var control = _factory.GetForm(controlKey);
                 if (control != null && runOnStartup)
                 {
                     control.Loaded += new RoutedEventHandler(consoleCtrl_RunOnStartup);
@@ -223,8 +223,8 @@ namespace BelneLia.ExchangerDesign.UserInterface
             var ctrl = sender as FrameworkElement;
             ctrl.Loaded -= consoleCtrl_RunOnStartup;
             //The "Run" here will have the effect of queuing up a "RunStarted" event when the dispatcher is complete.
-            if (((IEDRFormFactory)_factory).EDRApp!=null)
-                ((IEDRFormFactory)_factory).EDRApp.Run();
+            if (_factory.EDRApp!=null)
+                _factory.EDRApp.Run();
         }
 
         void consoleScreen_Unloaded(object sender, RoutedEventArgs e)
@@ -240,7 +240,7 @@ namespace BelneLia.ExchangerDesign.UserInterface
             var ctrl = sender as FrameworkElement;
             ctrl.Unloaded -= this.progressControl_Unloaded;
             if(_factory != null)
-                ((IEDRFormFactory)_factory).Dispose(false);
+                _factory.Dispose(false);
         }
 
         /// <summary>
@@ -254,7 +254,7 @@ namespace BelneLia.ExchangerDesign.UserInterface
             {
                 if (_EDRDocument == null && _factory != null)
                 {
-                    _EDRDocument = ((IEDRFormFactory)_factory).EDRDocument;
+                    _EDRDocument = _factory.EDRDocument;
                 }
                 return _EDRDocument;
             }
@@ -287,8 +287,8 @@ namespace BelneLia.ExchangerDesign.UserInterface
         public void RefreshAppAndEDRDocument(string objectType,string objectKey)
         {
             var app = _container.Resolve<IExchangerDesignProvider>().GetATVInterface(objectType, objectKey);
-            ((IEDRFormFactory)_factory).EDRApp = PtrToApp(app);
-            _EDRDocument = ((IEDRFormFactory)_factory).EDRDocument;
+            _factory.EDRApp = PtrToApp(app);
+            _EDRDocument = _factory.EDRDocument;
         }
 
         public UserControl DoCreateEDRFormControl(object edrSuppliedScreenSubject, string objectType, string objectKey)
@@ -315,9 +315,9 @@ namespace BelneLia.ExchangerDesign.UserInterface
             }
 
             IntPtr app = _container.Resolve<IExchangerDesignProvider>().GetATVInterface(objectType, objectKey);
-            ((IEDRFormFactory)_factory).EDRApp = PtrToApp(app);
-            _EDRDocument = ((IEDRFormFactory)_factory).EDRDocument;
-            return ((IEDRFormFactory)_factory).GetFormForScreenSubject(edrSuppliedScreenSubject);
+            _factory.EDRApp = PtrToApp(app);
+            _EDRDocument = _factory.EDRDocument;
+            return _factory.GetFormForScreenSubject(edrSuppliedScreenSubject);
         }
 
         /// <summary>

@@ -258,7 +258,7 @@ namespace BelneLia.ExchangerDesign.UserInterface
             var commonAssembly = Assembly.LoadFrom(bjTop + "\\XEQ\\" + asmName + ".dll");
             var helperType = commonAssembly.GetType("BelneLia.EDR.Modules.Common.ConsoleHelper");
 
-            var obj = helperType.InvokeMember("UpdatePrevious", BindingFlags.InvokeMethod | BindingFlags.Static | BindingFlags.Public, null, null, new object[] { pApp });
+            helperType.InvokeMember("UpdatePrevious", BindingFlags.InvokeMethod | BindingFlags.Static | BindingFlags.Public, null, null, new object[] { pApp });
         }
 
         private void App_RunFinished()
