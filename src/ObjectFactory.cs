@@ -281,7 +281,7 @@ namespace BelneLia.ExchangerDesign.UserInterface
         }
 
         /// <summary>
-        /// Assumes a factory already exists from an earlier Create call; with none, the cast
+        /// Assumes a factory already exists from an earlier Create call; with none, the call
         /// dereferences null and throws.
         /// </summary>
         public void RefreshAppAndEDRDocument(string objectType,string objectKey)
